@@ -178,3 +178,14 @@ public static class AssetOwnershipService
         return null;
     }
 }
+
+/// <summary>A team or contact that can take an ownership role, keyed as "team:5" or "contact:12".</summary>
+public sealed record OwnershipOption(string Key, string Label);
+
+/// <summary>The keys of an asset's three ownership roles; null where a role has no link.</summary>
+public sealed class OwnershipSelections
+{
+    public string? Business { get; init; }
+    public string? Support { get; init; }
+    public string? Sme { get; init; }
+}

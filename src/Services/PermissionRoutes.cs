@@ -96,7 +96,7 @@ public static class PermissionRoutes
         // as Read.
         if (read) return handler == "deletepreview" ? [$"{resource}.Read", $"{resource}.Delete"] : [$"{resource}.Read"];
         // The "manage" handler uses the action value to choose between Delete and Associate.
-        var write = handler switch { "add" => "Create", "update" or "bulkupdate" or "bulkedit" => "Update", "delete" => "Delete", "associate" => "Associate", "manage" => action == "delete" ? "Delete" : action == "associate" ? "Associate" : "Denied", _ => "Denied" };
+        var write = handler switch { "add" => "Create", "update" or "bulkupdate" or "bulkedit" => "Update", "delete" => "Delete", "associate" or "addmembers" or "addteams" => "Associate", "manage" => action == "delete" ? "Delete" : action == "associate" ? "Associate" : "Denied", _ => "Denied" };
         return [$"{resource}.Read", $"{resource}.{write}"];
     }
 

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Mvc.RazorPages;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore;
 using DravoZa.Data;
-using DravoZa.Discovery;
 using DravoZa.Models;
 using DravoZa.Services;
 
