@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
 using DravoZa.Models;
 
 namespace DravoZa.Data;
@@ -10,6 +11,10 @@ namespace DravoZa.Data;
 public class CmdbDbContext(DbContextOptions<CmdbDbContext> options, IHttpContextAccessor? httpContextAccessor = null) : DbContext(options)
 {
     private readonly IHttpContextAccessor? _httpContextAccessor = httpContextAccessor;
+
+    /// <summary>The field names AuditRedaction scrubs; their values are written as "[redacted]".</summary>
+    private static readonly HashSet<string> SecretFields = new(["PasswordHash", "ProtectedSecret", "HostKeyPins", "Password",
+        "ConnectionString", "ClientSecret", "AccessToken", "RefreshToken"], StringComparer.OrdinalIgnoreCase);
 
     public DbSet<ManagedAsset> ManagedAssets => Set<ManagedAsset>();
     public DbSet<ManagedApplication> ManagedApplications => Set<ManagedApplication>();
@@ -51,5 +56,68 @@ public class CmdbDbContext(DbContextOptions<CmdbDbContext> options, IHttpContext
         foreach (var property in modelBuilder.Entity<ManagedAsset>().Metadata.GetProperties()
                      .Where(property => property.ClrType == typeof(string) && property.Name != nameof(ManagedAsset.Name)))
             property.IsNullable = true;
+    }
+
+    /// <summary>Saves, then records an AuditLog for each entity saved, as SaveChangesAsync does.</summary>
+    public override int SaveChanges(bool acceptAllChangesOnSuccess)
+    {
+        var changes = CollectChanges();
+        var saved = base.SaveChanges(acceptAllChangesOnSuccess);
+        if (AddAuditLogs(changes)) base.SaveChanges(acceptAllChangesOnSuccess);
+        return saved;
+    }
+
+    /// <summary>
+    /// Saves, then records one AuditLog for each entity saved as added, changed or deleted, apart
+    /// from AuditLogs themselves. The logs go in a second save, since new rows get their keys in the first.
+    /// </summary>
+    public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+    {
+        var changes = CollectChanges();
+        var saved = await base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
+        if (AddAuditLogs(changes)) await base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
+        return saved;
+    }
+
+    /// <summary>
+    /// The pending changes with their action; key and description are taken now for changes and
+    /// deletes, and left null for creates, whose keys and generated values come with the save.
+    /// </summary>
+    private List<(EntityEntry Entry, string Action, string? Key, string? Description)> CollectChanges() =>
+        ChangeTracker.Entries()
+            .Where(entry => entry.Entity is not AuditLog && entry.State is EntityState.Added or EntityState.Modified or EntityState.Deleted)
+            .Select(entry => entry.State == EntityState.Added ? (entry, "Create", (string?)null, (string?)null)
+                : (entry, entry.State == EntityState.Modified ? "Update" : "Delete", Key(entry), Describe(entry)))
+            .ToList();
+
+    /// <summary>Adds the logs for the saved changes, by the signed-in user or "system"; false when there are none.</summary>
+    private bool AddAuditLogs(List<(EntityEntry Entry, string Action, string? Key, string? Description)> changes)
+    {
+        var user = _httpContextAccessor?.HttpContext?.User.Identity?.Name ?? "system";
+        AuditLogs.AddRange(changes.Select(change => new AuditLog
+        {
+            ChangedBy = user, EntityName = change.Entry.Metadata.ClrType.Name, Action = change.Action,
+            EntityKey = change.Key ?? Key(change.Entry), Description = change.Description ?? Describe(change.Entry)
+        }));
+        return changes.Count > 0;
+    }
+
+    /// <summary>The entry's key value(s), comma-separated.</summary>
+    private static string Key(EntityEntry entry) =>
+        string.Join(",", entry.Metadata.FindPrimaryKey()!.Properties.Select(property => entry.Property(property.Name).CurrentValue));
+
+    /// <summary>
+    /// "Field: value; ..." over all fields, or "Field: old -> new; ..." over the changed ones of an
+    /// update, with secret fields as "Field: [redacted]", cut to the column's 2000 characters.
+    /// </summary>
+    private static string Describe(EntityEntry entry)
+    {
+        var fields = entry.State == EntityState.Modified
+            ? entry.Properties.Where(property => property.IsModified && !Equals(property.OriginalValue, property.CurrentValue))
+                .Select(property => SecretFields.Contains(property.Metadata.Name) ? $"{property.Metadata.Name}: [redacted]"
+                    : $"{property.Metadata.Name}: {property.OriginalValue} -> {property.CurrentValue}")
+            : entry.Properties.Select(property => $"{property.Metadata.Name}: {(SecretFields.Contains(property.Metadata.Name) ? "[redacted]" : property.CurrentValue)}");
+        var description = string.Join("; ", fields);
+        return description.Length > 2000 ? description[..2000] : description;
     }
 }
