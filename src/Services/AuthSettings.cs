@@ -12,4 +12,8 @@ public sealed class AuthSettings
     public string ClientId { get; set; } = "";
     public string ClientSecret { get; set; } = "";
     public string CallbackPath { get; set; } = "/signin-oidc";
+    /// <summary>The directory's token service; runs and tests point it at this machine.</summary>
+    public string Authority { get; set; } = "https://login.microsoftonline.com";
+    /// <summary>The directory's users service (Microsoft Graph); runs and tests point it at this machine.</summary>
+    public string GraphUrl { get; set; } = "https://graph.microsoft.com";
 }
