@@ -27,6 +27,7 @@ builder.Services.AddHttpContextAccessor();
 builder.Services.AddSingleton(databaseConfiguration);
 builder.Services.AddSingleton<PasswordService>();
 builder.Services.AddScoped<PermissionAccess>();
+builder.Services.AddScoped<CmdbReportService>().AddScoped<CustomReportService>();
 builder.Services.AddHostedService<BrowserLaunchService>();
 builder.Services.AddRazorPages();
 builder.Services.AddEndpointsApiExplorer();

@@ -8,8 +8,7 @@ namespace DravoZa.Services;
 
 /// <summary>
 /// Loads the live inventory data a custom report is built from — applying its
-/// columns, filters, grouping and sort — and renders the result as a styled,
-/// print-friendly .xlsx.
+/// columns and grouping — and renders the result as a styled, print-friendly .xlsx.
 /// </summary>
 public sealed class CustomReportService
 {
@@ -19,47 +18,19 @@ public sealed class CustomReportService
     /// <summary>Renders the saved report to an .xlsx byte array.</summary>
     public async Task<byte[]> BuildWorkbookAsync(SavedCustomReport report)
     {
-        var assets = await _db.Assets.AsNoTracking()
-            .Include(a => a.AssetType)
-            .Include(a => a.Environment)
-            .ApplyReportFilters(report)
-            .ApplyReportSort(report.SortBy, report.SortDescending)
-            .ToListAsync();
+        var assets = await _db.ManagedAssets.AsNoTracking().OrderBy(a => a.Name).ToListAsync();
 
         // Columns to emit — whitelisted, in the report's chosen order.
-        var cols = report.ColumnList.Where(AssetFields.Contains).ToList();
+        var cols = report.Fields.Split(',').Where(AssetFields.Contains).ToList();
         // This fallback applies when none of the chosen columns are whitelisted.
-        if (cols.Count == 0) cols = report.Kind == ReportKind.SoftwareLicenses
+        if (cols.Count == 0) cols = report.Entity == "Software"
             ? new List<string> { "Name", "Type", "Environment", "Location", "Criticality" }
             : new List<string> { "Name", "Type", "Environment", "Business Owner", "Location", "Criticality" };
 
         using var wb = new XLWorkbook();
-        // Excel rejects sheet names containing [ ] : * ? / \ or longer than 31 characters, so
-        // these are stripped and the name is cut to length. For example, "Prod: Web/App" becomes
-        // "Prod WebApp".
-        var title = Regex.Replace(report.Name ?? "", @"[\[\]:*?/\\]", "").Trim();
-        if (title.Length > 31) title = title[..31];
-        // A name made only of forbidden characters or whitespace would leave an empty title, and a
-        // sheet needs a non-empty name.
-        if (title.Length == 0) title = "Report";
-        var ws = wb.Worksheets.Add(title);
+        var ws = AddSheet(wb, report.Name, report.Entity, cols);
 
-        ws.Cell(1, 1).Value = report.Name;
-        ws.Cell(1, 1).Style.Font.Bold = true;
-        ws.Cell(1, 1).Style.Font.FontSize = 14;
-        ws.Cell(2, 1).Value = $"{report.Kind.Title()} · generated {DateTime.UtcNow:yyyy-MM-dd HH:mm} UTC";
-        ws.Cell(2, 1).Style.Font.Italic = true;
-        ws.Cell(2, 1).Style.Font.FontColor = XLColor.FromHtml("#6b7480");
-
-        int headerRow = 4;
-        for (int j = 0; j < cols.Count; j++)
-        {
-            ws.Cell(headerRow, j + 1).Value = cols[j];
-            ws.Cell(headerRow, j + 1).Style.Font.Bold = true;
-            ws.Cell(headerRow, j + 1).Style.Fill.BackgroundColor = XLColor.FromHtml("#dde6ee");
-        }
-
-        int row = headerRow + 1;
+        int row = HeaderRow + 1;
         if (string.IsNullOrWhiteSpace(report.GroupBy))
         {
             foreach (var a in assets)
@@ -73,7 +44,7 @@ public sealed class CustomReportService
         {
             // A GroupBy outside the whitelist makes FieldValue return "" for every asset, which
             // puts all rows in one group with an empty key. Groups are ordered by their display
-            // text, while rows inside each group keep the report's sort.
+            // text, while rows inside each group keep Name order.
             foreach (var group in assets.GroupBy(asset => FieldValue(asset, report.GroupBy)).OrderBy(group => group.Key))
             {
                 var gc = ws.Cell(row, 1);
@@ -90,16 +61,54 @@ public sealed class CustomReportService
             }
         }
 
+        return Save(ws);
+    }
+
+    /// <summary>The row of the column headers; a report's rows start below it.</summary>
+    internal const int HeaderRow = 4;
+
+    /// <summary>Adds a report's sheet with its title, the subtitle and the bold header row.</summary>
+    internal static IXLWorksheet AddSheet(XLWorkbook wb, string name, string subtitle, IReadOnlyList<string> cols)
+    {
+        // Excel rejects sheet names containing [ ] : * ? / \ or longer than 31 characters, so
+        // these are stripped and the name is cut to length. For example, "Prod: Web/App" becomes
+        // "Prod WebApp".
+        var title = Regex.Replace(name ?? "", @"[\[\]:*?/\\]", "").Trim();
+        if (title.Length > 31) title = title[..31];
+        // A name made only of forbidden characters or whitespace would leave an empty title, and a
+        // sheet needs a non-empty name.
+        if (title.Length == 0) title = "Report";
+        var ws = wb.Worksheets.Add(title);
+
+        ws.Cell(1, 1).Value = name;
+        ws.Cell(1, 1).Style.Font.Bold = true;
+        ws.Cell(1, 1).Style.Font.FontSize = 14;
+        ws.Cell(2, 1).Value = $"{subtitle} · generated {DateTime.UtcNow:yyyy-MM-dd HH:mm} UTC";
+        ws.Cell(2, 1).Style.Font.Italic = true;
+        ws.Cell(2, 1).Style.Font.FontColor = XLColor.FromHtml("#6b7480");
+
+        for (int j = 0; j < cols.Count; j++)
+        {
+            ws.Cell(HeaderRow, j + 1).Value = cols[j];
+            ws.Cell(HeaderRow, j + 1).Style.Font.Bold = true;
+            ws.Cell(HeaderRow, j + 1).Style.Fill.BackgroundColor = XLColor.FromHtml("#dde6ee");
+        }
+        return ws;
+    }
+
+    /// <summary>Fits the columns, freezes the heading rows, sets up the print page and saves the workbook.</summary>
+    internal static byte[] Save(IXLWorksheet ws)
+    {
         ws.Columns().AdjustToContents();
         // This freezes rows 1–4, so the title, subtitle and header stay visible while scrolling.
-        ws.SheetView.FreezeRows(headerRow);
+        ws.SheetView.FreezeRows(HeaderRow);
         ws.PageSetup.PageOrientation = XLPageOrientation.Landscape;
         ws.PageSetup.PaperSize = XLPaperSize.A4Paper;
         // The sheet prints one page wide, with as many pages tall as needed.
         ws.PageSetup.FitToPages(1, 0);
 
         using var mem = new MemoryStream();
-        wb.SaveAs(mem);
+        ws.Workbook.SaveAs(mem);
         return mem.ToArray();
     }
 
