@@ -28,6 +28,7 @@ builder.Services.AddSingleton(databaseConfiguration);
 builder.Services.AddSingleton<PasswordService>();
 builder.Services.AddHttpClient<EntraUserDirectoryService>();
 builder.Services.AddScoped<PermissionAccess>();
+builder.Services.AddScoped<CmdbReportService>().AddScoped<CustomReportService>();
 builder.Services.AddHostedService<BrowserLaunchService>();
 builder.Services.AddRazorPages();
 builder.Services.AddEndpointsApiExplorer();
