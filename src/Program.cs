@@ -26,6 +26,7 @@ builder.Services.AddDbContext<CmdbDbContext>(options =>
 builder.Services.AddHttpContextAccessor();
 builder.Services.AddSingleton(databaseConfiguration);
 builder.Services.AddSingleton<PasswordService>();
+builder.Services.AddSingleton<ApplicationUpdateService>();
 builder.Services.AddScoped<PermissionAccess>();
 builder.Services.AddHostedService<BrowserLaunchService>();
 builder.Services.AddRazorPages();
