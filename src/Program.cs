@@ -27,6 +27,7 @@ builder.Services.AddHttpContextAccessor();
 builder.Services.AddSingleton(databaseConfiguration);
 builder.Services.AddSingleton<PasswordService>();
 builder.Services.AddHttpClient<EntraUserDirectoryService>();
+builder.Services.AddSingleton<ApplicationUpdateService>();
 builder.Services.AddScoped<PermissionAccess>();
 builder.Services.AddScoped<CmdbReportService>().AddScoped<CustomReportService>();
 builder.Services.AddHostedService<BrowserLaunchService>();
