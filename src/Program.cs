@@ -1,3 +1,4 @@
+using System.Security.Cryptography.X509Certificates;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.Data.Sqlite;
@@ -10,6 +11,7 @@ using DravoZa.Services;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Configuration.AddJsonFile("appsettings.Database.json", optional: true, reloadOnChange: true);
+builder.Configuration.AddJsonFile("appsettings.Tls.json", optional: true);
 
 var databaseConfiguration = new DatabaseConfigurationService(builder.Configuration, builder.Environment);
 var provider = builder.Configuration["Database:Provider"] ?? "SQLite";
@@ -23,8 +25,19 @@ builder.Services.AddDbContext<CmdbDbContext>(options =>
         options.UseSqlite(new SqliteConnectionStringBuilder(connectionString) { DataSource = databaseConfiguration.ResolveSqlitePath(connectionString) }.ToString());
     }
 });
+var tlsConfiguration = new TlsConfigurationService(builder.Configuration, builder.Environment);
+var tls = tlsConfiguration.GetSettings();
+// With a certificate configured the program also listens for HTTPS on the saved port, beside the
+// addresses it was started with (Kestrel's own default when none were given).
+if (!string.IsNullOrWhiteSpace(tls.CertificatePath))
+{
+    builder.WebHost.UseUrls([.. (builder.Configuration["urls"] ?? "http://localhost:5000").Split(';'), $"https://*:{tls.HttpsPort}"]);
+    builder.WebHost.ConfigureKestrel(kestrel => kestrel.ConfigureHttpsDefaults(https =>
+        https.ServerCertificate = X509CertificateLoader.LoadPkcs12FromFile(tls.CertificatePath, tls.CertificatePassword)));
+}
 builder.Services.AddHttpContextAccessor();
 builder.Services.AddSingleton(databaseConfiguration);
+builder.Services.AddSingleton(tlsConfiguration);
 builder.Services.AddSingleton<PasswordService>();
 builder.Services.AddScoped<PermissionAccess>();
 builder.Services.AddHostedService<BrowserLaunchService>();
