@@ -96,7 +96,7 @@ public class ServiceCallTests
         Assert.Equal(new ContactDto(0, "Ann", null, null, null, 3, null), ContactDto.From(new Contact { Name = "Ann", TeamId = 3 }));
 
         Assert.Equal(new DravoZa.Pages.Assets.EntityRef(EntityKind.Team, 4), DravoZa.Pages.Assets.EntityRef.Parse("Team:4"));
-        //ISSUE4 Assert.Equal(new DravoZa.Pages.Relationships.EntityRef(EntityKind.Contact, 2), DravoZa.Pages.Relationships.EntityRef.Parse("5:2"));
+        Assert.Equal(new DravoZa.Pages.Relationships.EntityRef(EntityKind.Contact, 2), DravoZa.Pages.Relationships.EntityRef.Parse("5:2"));
         Assert.Null(ApiEntityRef.Parse("Asset:1:2"));
         Assert.Null(DravoZa.Pages.Assets.EntityRef.Parse("Asset"));
 
