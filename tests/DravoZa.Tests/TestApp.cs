@@ -59,10 +59,20 @@ public static class FormPosting
 
     public static async Task<HttpResponseMessage> PostFormAsync(this HttpClient client, string url, string page, params (string Name, string Value)[] fields)
     {
-        var html = await client.GetStringAsync(page);
-        var token = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
         var content = new FormUrlEncodedContent(fields.Select(field => KeyValuePair.Create(field.Name, field.Value))
-            .Append(KeyValuePair.Create("__RequestVerificationToken", token)));
+            .Append(KeyValuePair.Create("__RequestVerificationToken", await TokenAsync(client, page))));
         return await client.PostAsync(url, content);
     }
+
+    /// <summary>Posts a file upload with the fields to the url, with the antiforgery token of the page.</summary>
+    public static async Task<HttpResponseMessage> PostFileAsync(this HttpClient client, string url, string page,
+        (string Name, string FileName, byte[] Data) file, params (string Name, string Value)[] fields)
+    {
+        var content = new MultipartFormDataContent { { new StringContent(await TokenAsync(client, page)), "__RequestVerificationToken" }, { new ByteArrayContent(file.Data), file.Name, file.FileName } };
+        foreach (var (name, value) in fields) content.Add(new StringContent(value), name);
+        return await client.PostAsync(url, content);
+    }
+
+    private static async Task<string> TokenAsync(HttpClient client, string page) =>
+        Regex.Match(await client.GetStringAsync(page), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 }

@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using System.Text.RegularExpressions;
 using Microsoft.Extensions.DependencyInjection;
 using DravoZa.Services;
 
@@ -20,13 +19,13 @@ public class TlsTests
 
         foreach (var (data, password) in new[] { (pfx, "wrong"), ("not a pfx"u8.ToArray(), "Pfx-Pass-1") })
         {
-            var refused = await PostFileAsync(client, "Save", ("Certificate", data), ("Input.HttpsPort", "5444"), ("CertificatePassword", password));
+            var refused = await client.PostFileAsync("/Security/Tls?handler=Save", "/Security/Tls", ("Certificate", "upload.bin", data), ("Input.HttpsPort", "5444"), ("CertificatePassword", password));
             Assert.Contains("TLS settings were not saved", await refused.Content.ReadAsStringAsync());
             Assert.False(File.Exists(Path.Combine(app.ContentRoot, "appsettings.Tls.json")));
             Assert.False(File.Exists(Path.Combine(app.ContentRoot, "tls-certificate.pfx")));
         }
 
-        var saved = await PostFileAsync(client, "Save", ("Certificate", pfx), ("Input.HttpsPort", "5444"), ("CertificatePassword", "Pfx-Pass-1"));
+        var saved = await client.PostFileAsync("/Security/Tls?handler=Save", "/Security/Tls", ("Certificate", "upload.bin", pfx), ("Input.HttpsPort", "5444"), ("CertificatePassword", "Pfx-Pass-1"));
         var page = await saved.Content.ReadAsStringAsync();
         Assert.Contains("TLS settings saved", page);
         Assert.Contains($"CN=tls.test, valid until {self.NotAfter:yyyy-MM-dd}, thumbprint {self.Thumbprint}", page);
@@ -47,7 +46,7 @@ public class TlsTests
         caRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
         using var ca = caRequest.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(60));
 
-        var early = await PostFileAsync(client, "ImportCsrCertificate", ("SignedCertificate", ca.RawData));
+        var early = await client.PostFileAsync("/Security/Tls?handler=ImportCsrCertificate", "/Security/Tls", ("SignedCertificate", "upload.bin", ca.RawData));
         Assert.Contains("No certificate signing request is waiting", await early.Content.ReadAsStringAsync());
         var blank = await client.PostFormAsync("/Security/Tls?handler=CreateCsr", ("Csr.CommonName", " "));
         Assert.Contains("CSR was not created: A common name is required.", await blank.Content.ReadAsStringAsync());
@@ -59,9 +58,9 @@ public class TlsTests
             CertificateRequestLoadOptions.UnsafeLoadCertificateExtensions, RSASignaturePadding.Pkcs1);
         using var signed = request.Create(ca, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30), [1, 2, 3]);
 
-        var otherKey = await PostFileAsync(client, "ImportCsrCertificate", ("SignedCertificate", ca.RawData));
+        var otherKey = await client.PostFileAsync("/Security/Tls?handler=ImportCsrCertificate", "/Security/Tls", ("SignedCertificate", "upload.bin", ca.RawData));
         Assert.Contains("Signed certificate was not imported", await otherKey.Content.ReadAsStringAsync());
-        var imported = await PostFileAsync(client, "ImportCsrCertificate", ("SignedCertificate", signed.RawData));
+        var imported = await client.PostFileAsync("/Security/Tls?handler=ImportCsrCertificate", "/Security/Tls", ("SignedCertificate", "upload.bin", signed.RawData));
         Assert.Contains("Signed certificate imported", await imported.Content.ReadAsStringAsync());
 
         var settings = app.Services.GetRequiredService<TlsConfigurationService>().GetSettings();
@@ -71,15 +70,5 @@ public class TlsTests
         Assert.Equal("CN=cmdb.example.test", configured.Subject);
         var names = configured.Extensions.OfType<X509SubjectAlternativeNameExtension>().Single().EnumerateDnsNames();
         Assert.Equal(["cmdb.example.test", "www.example.test"], names);
-    }
-
-    /// <summary>Posts a multipart form with one file and the page's antiforgery token to a TLS page handler.</summary>
-    private static async Task<HttpResponseMessage> PostFileAsync(HttpClient client, string handler, (string Name, byte[] Data) file, params (string Name, string Value)[] fields)
-    {
-        var html = await client.GetStringAsync("/Security/Tls");
-        var token = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-        var content = new MultipartFormDataContent { { new StringContent(token), "__RequestVerificationToken" }, { new ByteArrayContent(file.Data), file.Name, "upload.bin" } };
-        foreach (var (name, value) in fields) content.Add(new StringContent(value), name);
-        return await client.PostAsync($"/Security/Tls?handler={handler}", content);
     }
 }

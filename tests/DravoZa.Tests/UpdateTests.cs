@@ -3,7 +3,6 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
@@ -71,10 +70,7 @@ public class UpdateTests
     /// <summary>Posts the file as Package with the page's antiforgery token and returns the page the redirect leads to.</summary>
     private static async Task<string> UploadAsync(HttpClient client, string fileName, byte[] bytes)
     {
-        var html = await client.GetStringAsync("/Security/Updates");
-        var token = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-        using var content = new MultipartFormDataContent { { new StringContent(token), "__RequestVerificationToken" }, { new ByteArrayContent(bytes), "Package", fileName } };
-        var response = await client.PostAsync("/Security/Updates?handler=Upload", content);
+        var response = await client.PostFileAsync("/Security/Updates?handler=Upload", "/Security/Updates", ("Package", fileName, bytes));
         Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
         return await client.GetStringAsync(response.Headers.Location);
     }
