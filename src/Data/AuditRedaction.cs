@@ -27,6 +27,7 @@ public static class AuditRedaction
             .Where(log => EF.Functions.Like(log.Description, "%Password%") ||
                           EF.Functions.Like(log.Description, "%Secret%") ||
                           EF.Functions.Like(log.Description, "%Token%") ||
+                          EF.Functions.Like(log.Description, "%HostKeyPins%") ||
                           EF.Functions.Like(log.Description, "%ConnectionString%"))
             .ToListAsync();
         foreach (var log in logs)

@@ -228,12 +228,16 @@ public sealed class DatabaseConfigurationService(IConfiguration configuration, I
 
         // Merge into the existing configuration object instead of rewriting
         // other settings that may be present in the file.
+        // Until a credential set is selected, the stored string that GetSettings showed without its
+        // user and password is written back with them, so its login keeps working.
+        var storedConnectionString = configuration["Database:SqlServer:ConnectionString"] ?? "";
+        var connectionString = StripCredentials(settings.SqlServerConnectionString ?? "");
         document["Database"] = new JsonObject
         {
             ["Provider"] = NormalizeProvider(settings.Provider),
             ["SqlServer"] = new JsonObject
             {
-                ["ConnectionString"] = StripCredentials(settings.SqlServerConnectionString ?? ""),
+                ["ConnectionString"] = string.IsNullOrWhiteSpace(settings.SqlServerCredentialId) && connectionString == StripCredentials(storedConnectionString) ? storedConnectionString : connectionString,
                 ["CredentialId"] = settings.SqlServerCredentialId ?? ""
             },
             ["CredentialSets"] = JsonSerializer.SerializeToNode(settings.CredentialSets)

@@ -118,7 +118,7 @@ public static class PermissionRoutes
             return ["Api.Use", "Database.Read", $"Database.{database}"];
         }
         if (resource == "reports")
-            return segments.Length <= 3 ? ["Api.Use", "Reports.Read"] : ["Api.Use", "Reports.Read", "Reports.Export", $"{Resource(segments[2])}.Read"];
+            return segments.Length <= 3 ? ["Api.Use", "Reports.Read"] : ["Api.Use", "Reports.Read", "Reports.Export", $"{ReportResource(segments[2])}.Read"];
         if (resource == "imports")
         {
             // Import API writes reuse the page rules so both entry points need the same

@@ -31,6 +31,7 @@ public class PermissionTests
         Assert.Equal(["Assets.Read", "Network.Read", "Network.Delete"], PermissionRoutes.Required("/Assets/Details", "POST", "RemoveIp"));
         Assert.Equal(["Assets.Read", "Teams.Read"], PermissionRoutes.Required("/Assets/Details", "GET", tab: "Teams"));
         Assert.Equal(["Reports.Read", "Certificates.Read"], PermissionRoutes.Required("/Reports", "GET", "Download", entity: "certificates"));
+        Assert.Equal(["Api.Use", "Reports.Read", "Reports.Export", "Assets.Read"], PermissionRoutes.Required("/api/reports/asset-inventory/xlsx", "GET"));
     }
 
     [Fact]

@@ -75,6 +75,12 @@ public class ServiceCallTests
             ["Database:SqlServer:ConnectionString"] = "Server=db;Database=cmdb;UID=legacy;Pwd=Legacy-1"
         }).AddJsonFile(Path.Combine(app.ContentRoot, "appsettings.Database.json"), optional: true).Build();
         var service = new DatabaseConfigurationService(configuration, app.Services.GetRequiredService<IWebHostEnvironment>());
+        // A set saved and deleted before the migration leaves the stored login as it was.
+        await service.SaveCredentialAsync(new DatabaseCredentialInput { Name = "Reporting", UserName = "report", Password = "Report-1" });
+        configuration.Reload();
+        await service.DeleteCredentialAsync(service.GetSettings().CredentialSets.Single().Id);
+        configuration.Reload();
+        Assert.Equal("Server=db;Database=cmdb;UID=legacy;Pwd=Legacy-1", DatabaseConfigurationService.ResolveConnectionString(configuration, app.ContentRoot, "SqlServer"));
 
         Assert.True(await service.MigrateLegacyCredentialsAsync());
         configuration.Reload();

@@ -79,7 +79,8 @@ public class StartTests
             db.ConfigurationRelationships.AddRange(
                 new ConfigurationRelationship { SourceKind = EntityKind.Asset, SourceId = asset.Id, TargetKind = EntityKind.Team, TargetId = team.Id, Kind = RelationshipKind.Subordinate },
                 new ConfigurationRelationship { SourceKind = EntityKind.Asset, SourceId = asset.Id, TargetKind = EntityKind.Contact, TargetId = 99, Kind = RelationshipKind.DependsOn });
-            db.AuditLogs.Add(new AuditLog { ChangedBy = "old", EntityName = "SystemUser", Action = "Create", Description = "UserName: bob; Password: hunter2; Email: b@x" });
+            db.AuditLogs.AddRange(new AuditLog { ChangedBy = "old", EntityName = "SystemUser", Action = "Create", Description = "UserName: bob; Password: hunter2; Email: b@x" },
+                new AuditLog { ChangedBy = "pins", EntityName = "DiscoveryCredential", Action = "Create", Description = "Name: core; HostKeyPins: SHA256:abc; Port: 22" });
             await db.SaveChangesAsync();
         }
 
@@ -91,6 +92,7 @@ public class StartTests
             link => Assert.Equal((RelationshipKind.BusinessOwnedBy, EntityKind.Team), (link.Kind, link.TargetKind)));
         var audit = await app.DbAsync(db => db.AuditLogs.SingleAsync(log => log.ChangedBy == "old"));
         Assert.Equal("UserName: bob; Password: [redacted]; Email: b@x", audit.Description);
+        Assert.Equal("Name: core; HostKeyPins: [redacted]; Port: 22", (await app.DbAsync(db => db.AuditLogs.SingleAsync(log => log.ChangedBy == "pins"))).Description);
         var databaseSettings = await File.ReadAllTextAsync(Path.Combine(app.ContentRoot, "appsettings.Database.json"));
         Assert.Contains("Migrated SqlServer credential", databaseSettings);
         Assert.DoesNotContain("Legacy-Secret-1", databaseSettings);

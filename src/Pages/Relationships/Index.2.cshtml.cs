@@ -54,11 +54,8 @@ public class RelationshipGraphModel(CmdbDbContext db) : PageModel
         // any already present by node id.
         if (seedReference is null && nodes.Count < MaxNodes)
         {
-            foreach (var choice in EntityChoices.Where(choice => NodeKinds.Contains(choice.Kind)).Take(MaxNodes - nodes.Count))
-            {
-                var node = CreateNode(choice.Kind, choice.Id, lookup, seedReference);
-                if (nodes.All(existing => existing.Data.Id != node.Data.Id)) nodes.Add(node);
-            }
+            foreach (var choice in EntityChoices.Where(choice => NodeKinds.Contains(choice.Kind) && nodes.All(existing => existing.Data.Id != NodeId(choice.Kind, choice.Id))).Take(MaxNodes - nodes.Count))
+                nodes.Add(CreateNode(choice.Kind, choice.Id, lookup, seedReference));
         }
 
         // The relationship label fills both Label and Kind of the edge, and its own label goes

@@ -69,6 +69,8 @@ public partial class IndexModel : PageModel
 
     public async Task<IActionResult> OnGetDownloadCustomAsync(int id)
     {
+        // Custom reports list assets, so they need the same rights as the asset report download.
+        if (!_permissions.Can("Reports.Read") || !_permissions.Can("Assets.Read")) return Forbid();
         var report = await _db.SavedCustomReports.FindAsync(id);
         if (report is null || (!report.IsGlobal && !string.Equals(report.OwnerUserName, User.Identity?.Name, StringComparison.OrdinalIgnoreCase))) return NotFound();
         var bytes = await _customReports.BuildWorkbookAsync(report);

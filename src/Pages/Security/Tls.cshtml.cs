@@ -110,8 +110,8 @@ public sealed class TlsModel(TlsConfigurationService tls, IHostApplicationLifeti
         }
         int processId = Environment.ProcessId;
         // The first command-line element is the program itself, which the helper passes separately
-        // as the file path.
-        string[] arguments = [.. Environment.GetCommandLineArgs().Skip(1)];
+        // as the file path; under the shared dotnet host it is the app, which the host needs back.
+        string[] arguments = [.. Environment.GetCommandLineArgs().Skip(string.Equals(Path.GetFileNameWithoutExtension(executable), "dotnet", StringComparison.OrdinalIgnoreCase) ? 0 : 1)];
         // The helper must be running before shutdown begins, because nothing in this process runs
         // after StopApplication.
         _ = System.Diagnostics.Process.Start(
