@@ -33,8 +33,8 @@ public static class PermissionRoutes
                 return read ? ["Credentials.Read"] : ["Credentials.Read", "Credentials.Update"];
             // Every discovery write needs both Discovery.Read and the action; an unlisted handler
             // yields "Discovery.Denied".
-            var action2 = read ? handler == "export" ? "Export" : "Read" : handler switch { "scan" => "Run", "upload" => "Upload", "cancel" => "Cancel", "import" => "Import", _ => "Denied" };
-            return ["Discovery.Read", $"Discovery.{action2}"];
+            var operation = read ? handler == "export" ? "Export" : "Read" : handler switch { "scan" => "Run", "upload" => "Upload", "cancel" => "Cancel", "import" => "Import", _ => "Denied" };
+            return ["Discovery.Read", $"Discovery.{operation}"];
         }
         if (module == "security")
         {
@@ -114,8 +114,7 @@ public static class PermissionRoutes
         if (resource == "lookups") return ["Api.Use", "Overview.Read"];
         if (resource == "database" && path.Contains("/credentials", StringComparison.OrdinalIgnoreCase))
         {
-            var database = read ? "Credentials" : method == "DELETE" ? "Credentials" : "Credentials";
-            return ["Api.Use", "Database.Read", $"Database.{database}"];
+            return ["Api.Use", "Database.Read", "Database.Credentials"];
         }
         if (resource == "reports")
             return segments.Length <= 3 ? ["Api.Use", "Reports.Read"] : ["Api.Use", "Reports.Read", "Reports.Export", $"{ReportResource(segments[2])}.Read"];
@@ -135,7 +134,7 @@ public static class PermissionRoutes
         }
         var detail = Resource(resource);
         // Link tables are always treated as Associate, whatever the write method.
-        var operation2 = resource == "application-assets" || resource == "software-installations" || resource == "certificate-deployments" || resource == "asset-teams" || resource == "asset-contacts" || resource == "failover-members" ? "Associate" : method == "DELETE" ? "Delete" : method == "POST" ? "Create" : "Update";
-        return ["Api.Use", $"{detail}.Read", $"{detail}.{(read ? "Read" : operation2)}"];
+        var write = resource == "application-assets" || resource == "software-installations" || resource == "certificate-deployments" || resource == "asset-teams" || resource == "asset-contacts" || resource == "failover-members" ? "Associate" : method == "DELETE" ? "Delete" : method == "POST" ? "Create" : "Update";
+        return ["Api.Use", $"{detail}.Read", $"{detail}.{(read ? "Read" : write)}"];
     }
 }
