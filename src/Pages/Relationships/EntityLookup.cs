@@ -15,12 +15,12 @@ public sealed class EntityLookup
     private EntityLookup(Dictionary<EntityRef, string> names, Dictionary<EntityRef, string?> details) => (this.names, this.details) = (names, details);
 
     /// <summary>
-    /// Names come from EntityChoice.BuildAsync, so the graph labels match the seed list; detail lines
-    /// join a few fields of each kind with " · ", leaving out blank ones.
+    /// Names come from the choices of EntityChoice.BuildAsync, so the graph labels match the seed
+    /// list; detail lines join a few fields of each kind with " · ", leaving out blank ones.
     /// </summary>
-    public static async Task<EntityLookup> BuildAsync(CmdbDbContext db)
+    public static async Task<EntityLookup> BuildAsync(CmdbDbContext db, IReadOnlyList<EntityChoice> choices)
     {
-        var names = (await EntityChoice.BuildAsync(db)).ToDictionary(item => new EntityRef(item.Kind, item.Id), item => item.Name);
+        var names = choices.ToDictionary(item => new EntityRef(item.Kind, item.Id), item => item.Name);
         var details = new List<Detail>();
         details.AddRange(await db.ManagedAssets.Select(x => new Detail(EntityKind.Asset, x.Id, Line(x.Kind.ToString(), x.Environment.ToString(), x.IpAddress))).ToListAsync());
         details.AddRange(await db.ManagedApplications.Select(x => new Detail(EntityKind.Application, x.Id, Line(x.Portfolio, x.Tier, x.LifecycleStatus))).ToListAsync());

@@ -30,7 +30,7 @@ public class RelationshipGraphModel(CmdbDbContext db) : PageModel
         // checked only hides nodes when the flag is on.
         if (!NodeFilterActive) NodeKinds = [.. Enum.GetValues<EntityKind>()];
 
-        var lookup = await EntityLookup.BuildAsync(db);
+        var lookup = await EntityLookup.BuildAsync(db, EntityChoices);
         var relationships = await db.ConfigurationRelationships.OrderBy(item => item.Kind).ToListAsync();
         // Without the active flag an empty Kinds list means every relationship kind, not none.
         if (RelationshipFilterActive) relationships = relationships.Where(item => Kinds.Contains(item.Kind)).ToList();
