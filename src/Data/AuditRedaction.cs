@@ -7,13 +7,17 @@ namespace DravoZa.Data;
 /// <summary>Removes historical exposure of secrets from the audit trail.</summary>
 public static class AuditRedaction
 {
+    /// <summary>The field names whose values the audit trail never shows.</summary>
+    internal static readonly string[] SecretFields = ["PasswordHash", "ProtectedSecret", "HostKeyPins", "Password",
+        "ConnectionString", "ClientSecret", "AccessToken", "RefreshToken"];
+
     /// <summary>
     /// Matches a key and its value, case-insensitive. A quoted value ends at its closing quote; an
     /// unquoted one runs to the next semicolon or end of text. Rerunning leaves "[redacted]" as it
     /// is.
     /// </summary>
     private static readonly Regex SensitiveValue = new(
-        @"(?i)\b(PasswordHash|ProtectedSecret|HostKeyPins|Password|ConnectionString|ClientSecret|AccessToken|RefreshToken)\s*:\s*(?:'[^']*'|[^;]*)",
+        @"(?i)\b(" + string.Join("|", SecretFields) + @")\s*:\s*(?:'[^']*'|[^;]*)",
         RegexOptions.Compiled);
 
     /// <summary>Scrubs password, secret, token, host-key-pin and connection-string material from older audit rows.</summary>

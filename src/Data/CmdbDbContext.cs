@@ -13,8 +13,7 @@ public class CmdbDbContext(DbContextOptions<CmdbDbContext> options, IHttpContext
     private readonly IHttpContextAccessor? _httpContextAccessor = httpContextAccessor;
 
     /// <summary>The field names AuditRedaction scrubs; their values are written as "[redacted]".</summary>
-    private static readonly HashSet<string> SecretFields = new(["PasswordHash", "ProtectedSecret", "HostKeyPins", "Password",
-        "ConnectionString", "ClientSecret", "AccessToken", "RefreshToken"], StringComparer.OrdinalIgnoreCase);
+    private static readonly HashSet<string> SecretFields = new(AuditRedaction.SecretFields, StringComparer.OrdinalIgnoreCase);
 
     public DbSet<ManagedAsset> ManagedAssets => Set<ManagedAsset>();
     public DbSet<ManagedApplication> ManagedApplications => Set<ManagedApplication>();
