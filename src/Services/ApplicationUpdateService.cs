@@ -120,9 +120,17 @@ public sealed partial class ApplicationUpdateService(IWebHostEnvironment environ
         }
 
         // Like TlsModel's restart, the helper must be running before the host stops.
-        _ = Process.Start(WindowsUpdateHelper(processId, processPath, [.. Environment.GetCommandLineArgs().Skip(1)],
+        _ = Process.Start(WindowsUpdateHelper(processId, processPath, RelaunchArguments(processPath),
             Environment.CurrentDirectory, staged, application, backup));
     }
+
+    /// <summary>
+    /// The arguments that start this process again: the command line without its first element,
+    /// the program itself, which a helper passes as the file path; under the shared dotnet host that
+    /// element is the app, which the host needs back.
+    /// </summary>
+    public static string[] RelaunchArguments(string processPath) =>
+        [.. Environment.GetCommandLineArgs().Skip(string.Equals(Path.GetFileNameWithoutExtension(processPath), "dotnet", StringComparison.OrdinalIgnoreCase) ? 0 : 1)];
 
     private static ProcessStartInfo WindowsUpdateHelper(int processId, string path, string[] arguments,
         string workingDirectory, string staged, string application, string backup)

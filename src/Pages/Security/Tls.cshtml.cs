@@ -111,7 +111,7 @@ public sealed class TlsModel(TlsConfigurationService tls, IHostApplicationLifeti
         int processId = Environment.ProcessId;
         // The first command-line element is the program itself, which the helper passes separately
         // as the file path; under the shared dotnet host it is the app, which the host needs back.
-        string[] arguments = [.. Environment.GetCommandLineArgs().Skip(string.Equals(Path.GetFileNameWithoutExtension(executable), "dotnet", StringComparison.OrdinalIgnoreCase) ? 0 : 1)];
+        string[] arguments = ApplicationUpdateService.RelaunchArguments(executable);
         // The helper must be running before shutdown begins, because nothing in this process runs
         // after StopApplication.
         _ = System.Diagnostics.Process.Start(
